@@ -14,6 +14,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace Repertorio.BuscaMusica
 {

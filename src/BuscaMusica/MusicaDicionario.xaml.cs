@@ -1,6 +1,3 @@
-using Rg.Plugins.Popup.Extensions;
-using Repertorio.CifraMusica;
-using Repertorio.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

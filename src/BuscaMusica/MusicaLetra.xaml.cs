@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;
+using PermissionStatus = Plugin.Permissions.Abstractions.PermissionStatus;
 
 namespace Repertorio.BuscaMusica
 {

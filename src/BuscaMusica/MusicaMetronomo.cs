@@ -1,6 +1,5 @@
 using Repertorio.AudioPlayer;
 using System;
-using Rg.Plugins.Popup.Extensions;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Rg.Plugins.Popup.Services;

@@ -1,11 +1,9 @@
 using Newtonsoft.Json;
-using Repertorio.DB;
 using Rg.Plugins.Popup.Services;
 using System;
 using Xamarin.Essentials;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static Repertorio.Obj.Obj;
 
 namespace Repertorio.MusicaImp
 {

@@ -6,7 +6,6 @@ using System.Linq;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
 using Xamarin.Essentials;
-using Plugin.MtAdmob;
 using Repertorio.BuscaMusica;
 
 namespace Repertorio.Repe

@@ -1,7 +1,5 @@
 using Repertorio.BuscaMusica;
-using Repertorio.BuscaMusica.Classes;
 using Repertorio.ClassesBanco;
-using Repertorio.ClassesBanco.Controles;
 using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using Plugin.MtAdmob;
 using Repertorio.BuscaMusica;
 using Rg.Plugins.Popup.Services;
 using System;

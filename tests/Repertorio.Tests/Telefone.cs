@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+
+namespace Repertorio.Tests
+{
+    /// <summary>
+    /// Runs the app in stubs/Host with a data folder of its own and types the user's commands.
+    /// </summary>
+    class Telefone
+    {
+        public readonly string Dados = Path.Combine(Path.GetTempPath(), "repertorio-testes", Guid.NewGuid().ToString("N"));
+
+        public Telefone()
+        {
+            Directory.CreateDirectory(Dados);
+        }
+
+        static string Host()
+        {
+            var bin = new DirectoryInfo(AppContext.BaseDirectory);
+            var configuracao = bin.Parent.Name;
+            var raiz = bin.Parent.Parent.Parent.Parent.Parent.FullName;
+            return Path.Combine(raiz, "stubs", "Host", "bin", configuracao, "net10.0", "Host.dll");
+        }
+
+        /// <summary>
+        /// Every command's screen, after the start screen.
+        /// </summary>
+        public Tela Usar(params string[] comandos)
+        {
+            var inicio = new ProcessStartInfo("dotnet", $"\"{Host()}\"")
+            {
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                RedirectStandardError = true,
+                UseShellExecute = false
+            };
+            inicio.Environment["REPERTORIO_DADOS"] = Dados;
+            inicio.StandardOutputEncoding = System.Text.Encoding.UTF8;
+            using var processo = Process.Start(inicio);
+            var erros = processo.StandardError.ReadToEndAsync();
+            foreach (var comando in comandos)
+            {
+                processo.StandardInput.WriteLine(comando);
+            }
+            processo.StandardInput.Close();
+            var saida = processo.StandardOutput.ReadToEnd();
+            processo.WaitForExit();
+            return new Tela(saida + erros.Result);
+        }
+    }
+
+    class Tela
+    {
+        public readonly string Tudo;
+
+        public Tela(string tudo) => Tudo = tudo;
+
+        /// <summary>
+        /// What was printed from the given command (its n-th run) to the next one.
+        /// </summary>
+        public string Depois(string comando, int vez = 1)
+        {
+            var partes = Regex.Split(Tudo, "^> ", RegexOptions.Multiline);
+            return partes.Where(p => p.StartsWith(comando + "\n")).Skip(vez - 1).First();
+        }
+
+        public override string ToString() => Tudo;
+    }
+}
