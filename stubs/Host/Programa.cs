@@ -28,9 +28,10 @@ namespace Host
             FileSystem.Raiz = dados;
             CrossPermissions.PastaArmazenamento = FileSystem.CacheDirectory;
 
-            var servicos = new Servicos(Path.Combine(AppContext.BaseDirectory, "servicos.json"));
-            LetrasBR.urlServico = servicos.Endereco;
-            CifraClubClasses.urlServico = servicos.Endereco;
+            var servicos = Environment.GetEnvironmentVariable("REPERTORIO_SERVICOS")
+                ?? new Servicos(Path.Combine(AppContext.BaseDirectory, "servicos.json")).Endereco;
+            LetrasBR.urlServico = servicos;
+            CifraClubClasses.urlServico = servicos;
 
             var laco = new Laco();
             SynchronizationContext.SetSynchronizationContext(laco);

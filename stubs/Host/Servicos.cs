@@ -51,6 +51,7 @@ namespace Host
         void Responder(HttpListenerContext contexto)
         {
             var q = contexto.Request.QueryString;
+            Console.WriteLine("[serviço] " + contexto.Request.Url.PathAndQuery);
             object resposta;
             try
             {
@@ -130,7 +131,7 @@ namespace Host
                 return null;
             }
             var usados = new List<string>();
-            var linhas = ((string)cifra["texto"]).Split('\n').Select(l => Transpor(l, tom, usados));
+            var linhas = ((string)cifra["texto"]).Split('\n').Select(l => Transpor(l, tom, usados)).ToList();
             var dicionario = string.Join("\n", usados.Distinct().Select(a => $"{a}: {(string)acordes[a] ?? "?"}"));
             return new
             {

@@ -13,6 +13,11 @@ namespace Repertorio.Tests
     {
         public readonly string Dados = Path.Combine(Path.GetTempPath(), "repertorio-testes", Guid.NewGuid().ToString("N"));
 
+        /// <summary>
+        /// Where the song services are, when not the host's own stand-in.
+        /// </summary>
+        public string Servicos;
+
         public Telefone()
         {
             Directory.CreateDirectory(Dados);
@@ -29,8 +34,9 @@ namespace Repertorio.Tests
         /// <summary>
         /// Every command's screen, after the start screen.
         /// </summary>
-        public Tela Usar(params string[] comandos)
+        public Tela Usar(params object[] passos)
         {
+            var comandos = passos.SelectMany(p => p as string[] ?? new[] { (string)p });
             var inicio = new ProcessStartInfo("dotnet", $"\"{Host()}\"")
             {
                 RedirectStandardInput = true,
@@ -39,6 +45,10 @@ namespace Repertorio.Tests
                 UseShellExecute = false
             };
             inicio.Environment["REPERTORIO_DADOS"] = Dados;
+            if (Servicos != null)
+            {
+                inicio.Environment["REPERTORIO_SERVICOS"] = Servicos;
+            }
             inicio.StandardOutputEncoding = System.Text.Encoding.UTF8;
             using var processo = Process.Start(inicio);
             var erros = processo.StandardError.ReadToEndAsync();
