@@ -4,6 +4,7 @@ using Rg.Plugins.Popup.Services;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Collections.Specialized;
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
@@ -55,6 +56,28 @@ namespace Repertorio.Repe
             // it.
             listaMusicasRepertorio = new ObservableCollection<TBMusicasRepOrdem>();
             LV1.ItemsSource = listaMusicasRepertorio;
+            listaMusicasRepertorio.CollectionChanged += ListaMusicasRepertorio_CollectionChanged;
+        }
+
+        /// <summary>
+        /// A drag moves a row in the bound collection: the new order is saved as Ordem 1..n and the
+        /// list is read again to show it.
+        /// </summary>
+        private void ListaMusicasRepertorio_CollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+        {
+            if (e.Action != NotifyCollectionChangedAction.Move)
+            {
+                return;
+            }
+
+            AcessoBanco acesso = new AcessoBanco();
+            int ordem = 1;
+            foreach (var m in (ObservableCollection<TBMusicasRepOrdem>)sender)
+            {
+                m.Ordem = ordem++;
+                acesso.UpdateMusicaRep(m);
+            }
+            PegarMusicas();
         }
 
         /// <summary>

@@ -2,6 +2,7 @@
 // song services (Servicos.cs), starts the app and reads the user's commands, one a line.
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Threading;
@@ -22,6 +23,7 @@ namespace Host
         static void Main()
         {
             Console.OutputEncoding = Encoding.UTF8;
+            CultureInfo.DefaultThreadCurrentCulture = CultureInfo.DefaultThreadCurrentUICulture = CultureInfo.GetCultureInfo("pt-BR");
             var dados = Environment.GetEnvironmentVariable("REPERTORIO_DADOS")
                 ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Repertorio");
             Directory.CreateDirectory(dados);

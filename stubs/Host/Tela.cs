@@ -119,7 +119,8 @@ namespace Host
         {
             var s = new StringBuilder();
             var folha = Folha(Raiz);
-            s.AppendLine("==== " + (string.IsNullOrEmpty(folha.Title) ? "(" + folha.GetType().Name + ")" : Limpar(folha.Title)));
+            var titulo = string.IsNullOrEmpty(folha.Title) && folha.Parent is CarouselPage carrossel ? carrossel.Title : folha.Title;
+            s.AppendLine("==== " + (string.IsNullOrEmpty(titulo) ? "(" + folha.GetType().Name + ")" : Limpar(titulo)));
             if (folha.Parent is MultiPage<ContentPage> || folha.Parent is TabbedPage || folha.Parent is CarouselPage)
             {
                 var pai = (Page)folha.Parent;
@@ -171,7 +172,8 @@ namespace Host
                 case InputView entrada:
                     var conteudo = entrada is Entry e ? e.Text : ((Editor)entrada).Text;
                     var dica = entrada is Entry e2 ? e2.Placeholder : ((Editor)entrada).Placeholder;
-                    s.AppendLine(recuo + $"<{nome}: " + (string.IsNullOrEmpty(conteudo) ? $"({dica})" : conteudo) + ">");
+                    var vermelha = (entrada is Entry e3 ? e3.PlaceholderColor : ((Editor)entrada).PlaceholderColor) == Color.Red ? " vermelho" : "";
+                    s.AppendLine(recuo + $"<{nome}: " + (string.IsNullOrEmpty(conteudo) ? $"({dica}{vermelha})" : conteudo) + ">");
                     return;
                 case Slider deslizante:
                     s.AppendLine(recuo + $"<{nome} = {deslizante.Value:0.#}>");
@@ -330,9 +332,10 @@ namespace Host
                     Tocar(Menu.LV1, int.Parse(resto));
                     break;
                 case "tap":
-                    var a = Args(2);
-                    int? naLinha = a.Length > 1 ? int.Parse(a[1]) : (int?)null;
-                    Tap(Achar(a[0], naLinha));
+                    var fim = resto.LastIndexOf(' ');
+                    int naLinha = 0;
+                    var temLinha = fim > 0 && int.TryParse(resto.Substring(fim + 1), out naLinha);
+                    Tap(temLinha ? Achar(resto.Substring(0, fim), naLinha) : Achar(resto, null));
                     break;
                 case "row":
                     Tocar(Lista(), int.Parse(resto));

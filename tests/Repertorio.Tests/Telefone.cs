@@ -81,3 +81,34 @@ namespace Repertorio.Tests
         public override string ToString() => Tudo;
     }
 }
+
+namespace Repertorio.Tests
+{
+    /// <summary>
+    /// What a user does more than once, as commands.
+    /// </summary>
+    static class Passos
+    {
+        public static string Codigo(string artista, string autor, string musica, string full) =>
+            $"{{\"Artista\":\"{artista}\",\"Autor\":\"{autor}\",\"Musica\":\"{musica}\",\"MusicaFull\":\"{full}\",\"Ordem\":0}}";
+
+        public static readonly string Ponte = Codigo("Lia Serrano", "Lia Serrano e Tomás Vidal", "Ponte de Madeira", "lia-serrano/ponte-de-madeira");
+        public static readonly string Mare = Codigo("Estrela do Cais", "Júlia Amaral", "Canção da Maré", "estrela-do-cais/cancao-da-mare");
+        public static readonly string Cafe = Codigo("Os Lampiões", "Rui Tavares", "Café com Chuva", "os-lampioes/cafe-com-chuva");
+
+        /// <summary>
+        /// Importar Música with a song's code on the clipboard.
+        /// </summary>
+        public static string[] ImportarMusica(string codigo) =>
+            new[] { "menu 2", "clip " + codigo, "tap btnAdicionarMusica", "tap btnPaste", "tap btnImportar" };
+
+        /// <summary>
+        /// Searches for an excerpt and adds the first result to the first setlist.
+        /// </summary>
+        public static string[] Adicionar(string trecho) =>
+            new[] { "menu 0", "tap btnQueryAll", "type txtTrecho " + trecho, "tap btnBuscaTexto", "row 0", "tap btnAdicionar 0", "row 0", "yes", "back" };
+
+        public static string[] CriarRepertorio(string nome) =>
+            new[] { "menu 3", "tap btnAdicionarRepertorio", "type txtRepNovo " + nome, "tap btnNovoRepertorio", "tap btnEsconderStackNovoRep" };
+    }
+}
