@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -31,12 +33,15 @@ namespace Repertorio.Tests
             return Path.Combine(raiz, "stubs", "Host", "bin", configuracao, "net10.0", "Host.dll");
         }
 
+        static IEnumerable<string> Achatar(object passo) =>
+            passo is string comando ? new[] { comando } : ((IEnumerable)passo).Cast<object>().SelectMany(Achatar);
+
         /// <summary>
         /// Every command's screen, after the start screen.
         /// </summary>
         public Tela Usar(params object[] passos)
         {
-            var comandos = passos.SelectMany(p => p as string[] ?? new[] { (string)p });
+            var comandos = Achatar(passos);
             var inicio = new ProcessStartInfo("dotnet", $"\"{Host()}\"")
             {
                 RedirectStandardInput = true,
