@@ -184,9 +184,10 @@ namespace Repertorio.BuscaMusica {
             try
             {
                 // The counter runs from 1 to compass - 1 on normal beats. When it reaches compass
-                // - 1, the next tick plays the accented sound, shows the bar length and resets to
-                // 0. With compass 4 the labels read 1, 2, 3, 4.
-                if (noCompassTimer == (compass - 1))
+                // - 1 (or has passed it, after the bar was shortened), the next tick plays the
+                // accented sound, shows the bar length and resets to 0. With compass 4 the labels
+                // read 1, 2, 3, 4.
+                if (noCompassTimer >= (compass - 1))
                 {
                     _audioPlaying = true;
                     _audioPlayer.Play("compasso.wav");

@@ -27,8 +27,9 @@ namespace Repertorio.Tests
         [Fact]
         public void MetronomoContaOCompassoEAcentuaOUltimoTempo()
         {
-            var tela = new Telefone().Usar("menu 5", "tap btnPlayMetronome", "wait 3", "slide _SliderCompasso 3", "wait 2",
-                "slide _SliderBPM 60", "wait 3", "tap btnPlayMetronome", "wait 1");
+            var tela = new Telefone().Usar("menu 5", "tap btnPlayMetronome", "wait 3", "slide _SliderCompasso 3", "wait 4",
+                "slide _SliderBPM 60", "wait 3", "tap btnPlayMetronome", "wait 1",
+                "slide _SliderBPM 120", "slide _SliderCompasso 12", "tap btnPlayMetronome", "wait 3", "slide _SliderCompasso 2", "wait 2");
 
             var quatro = Regex.Matches(tela.Depois("wait 3"), @"\[som\] (\w+)\.wav").Select(m => m.Groups[1].Value).ToList();
             Assert.InRange(quatro.Count, 5, 7);
@@ -37,7 +38,7 @@ namespace Repertorio.Tests
             Assert.All(quatro.Skip(compasso + 1).Take(3), s => Assert.Equal("bpm", s));
             Assert.Equal("compasso", quatro.Skip(compasso + 4).DefaultIfEmpty("compasso").First());
 
-            var tres = string.Join(",", Regex.Matches(tela.Depois("wait 2"), @"\[som\] (\w+)\.wav").Select(m => m.Groups[1].Value));
+            var tres = string.Join(",", Regex.Matches(tela.Depois("wait 4"), @"\[som\] (\w+)\.wav").Select(m => m.Groups[1].Value));
             Assert.Contains("compasso,bpm,bpm,compasso", tres);
 
             var lento = Regex.Matches(tela.Depois("wait 3", 2), @"\[som\]").Count;
@@ -46,6 +47,10 @@ namespace Repertorio.Tests
             Assert.Contains("<_SliderBPM = 60>", tela.Depois("tap btnPlayMetronome", 2));
             Assert.Matches(@"==== \(MusicaMetronomo\)\n0 ", tela.Depois("tap btnPlayMetronome", 2));
             Assert.DoesNotContain("[som]", tela.Depois("wait 1"));
+
+            // A bar shortened below the beat already counted ends at the next beat.
+            Assert.DoesNotContain("compasso", tela.Depois("wait 3", 3));
+            Assert.Contains("[som] compasso.wav", tela.Depois("wait 2"));
         }
 
         [Fact]
