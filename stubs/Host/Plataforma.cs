@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
@@ -28,18 +27,6 @@ namespace Host
         public Action DepoisDeCada = () => { };
 
         public override void Post(SendOrPostCallback d, object state) => fila.Add(() => d(state));
-
-        public override void Send(SendOrPostCallback d, object state)
-        {
-            if (Thread.CurrentThread == Principal)
-            {
-                d(state);
-                return;
-            }
-            var feito = new ManualResetEventSlim();
-            fila.Add(() => { try { d(state); } finally { feito.Set(); } });
-            feito.Wait();
-        }
 
         public void Agendar(TimeSpan intervalo, Func<bool> acao)
         {
@@ -163,7 +150,6 @@ namespace Host
     class Plataforma : IPlatformServices
     {
         readonly Laco laco;
-        static readonly HttpClient http = new HttpClient();
 
         public Plataforma(Laco laco) => this.laco = laco;
 
@@ -177,7 +163,7 @@ namespace Host
         public string GetHash(string input) => GetMD5Hash(input);
         public string GetMD5Hash(string input) => Convert.ToHexString(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(input)));
         public Color GetNamedColor(string name) => Color.Default;
-        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => http.GetStreamAsync(uri, cancellationToken);
+        public Task<Stream> GetStreamAsync(Uri uri, CancellationToken cancellationToken) => throw new NotSupportedException();
         public IIsolatedStorageFile GetUserStoreForApplication() => throw new NotSupportedException();
         public void OpenUriAction(Uri uri) => Console.WriteLine("[navegador] " + uri);
         public void QuitApplication() => Environment.Exit(0);

@@ -121,7 +121,7 @@ namespace Host
             var folha = Folha(Raiz);
             var titulo = string.IsNullOrEmpty(folha.Title) && folha.Parent is CarouselPage carrossel ? carrossel.Title : folha.Title;
             s.AppendLine("==== " + (string.IsNullOrEmpty(titulo) ? "(" + folha.GetType().Name + ")" : Limpar(titulo)));
-            if (folha.Parent is MultiPage<ContentPage> || folha.Parent is TabbedPage || folha.Parent is CarouselPage)
+            if (folha.Parent is TabbedPage || folha.Parent is CarouselPage)
             {
                 var pai = (Page)folha.Parent;
                 var paginas = ((IElementController)pai).LogicalChildren.OfType<Page>().ToList();
@@ -170,10 +170,8 @@ namespace Host
                     s.AppendLine(recuo + "[" + string.Join(" ", new[] { nome, Limpar(botao.Text ?? "") }.Where(x => !string.IsNullOrEmpty(x))) + "]" + (botao.IsEnabled ? "" : " (desativado)"));
                     return;
                 case InputView entrada:
-                    var conteudo = entrada is Entry e ? e.Text : ((Editor)entrada).Text;
-                    var dica = entrada is Entry e2 ? e2.Placeholder : ((Editor)entrada).Placeholder;
-                    var vermelha = (entrada is Entry e3 ? e3.PlaceholderColor : ((Editor)entrada).PlaceholderColor) == Color.Red ? " vermelho" : "";
-                    s.AppendLine(recuo + $"<{nome}: " + (string.IsNullOrEmpty(conteudo) ? $"({dica}{vermelha})" : conteudo) + ">");
+                    var vermelha = entrada.PlaceholderColor == Color.Red ? " vermelho" : "";
+                    s.AppendLine(recuo + $"<{nome}: " + (string.IsNullOrEmpty(entrada.Text) ? $"({entrada.Placeholder}{vermelha})" : entrada.Text) + ">");
                     return;
                 case Slider deslizante:
                     s.AppendLine(recuo + $"<{nome} = {deslizante.Value:0.#}>");
@@ -342,9 +340,7 @@ namespace Host
                     break;
                 case "type":
                     var t = Args(2);
-                    var entrada = Achar(t[0], null);
-                    if (entrada is Entry entry) entry.Text = t.Length > 1 ? t[1] : "";
-                    else ((Editor)entrada).Text = t.Length > 1 ? t[1] : "";
+                    ((InputView)Achar(t[0], null)).Text = t.Length > 1 ? t[1] : "";
                     break;
                 case "enter":
                     var alvo = Achar(resto, null);
