@@ -81,7 +81,6 @@ namespace Host
                 Console.WriteLine("> " + comando);
                 try
                 {
-                    tela.Atualizar();
                     tela.Executar(comando);
                     tela.Atualizar();
                 }
