@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -17,14 +18,43 @@ using Xamarin.Forms.Internals;
 namespace Host
 {
     /// <summary>
-    /// The main thread: work posted to it and timers run here, one at a time.
+    /// The main thread: work posted to it and timers run here, one at a time. It also counts the
+    /// app's HTTP requests still unanswered, through the events every HttpClient in the process sends.
     /// </summary>
-    class Laco : SynchronizationContext
+    class Laco : SynchronizationContext, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
     {
         readonly BlockingCollection<Action> fila = new BlockingCollection<Action>();
         readonly List<(DateTime Quando, TimeSpan Intervalo, Func<bool> Acao)> timers = new List<(DateTime, TimeSpan, Func<bool>)>();
         public readonly Thread Principal = Thread.CurrentThread;
         public Action DepoisDeCada = () => { };
+        int pedidos;
+
+        public Laco() => DiagnosticListener.AllListeners.Subscribe(this);
+
+        void IObserver<DiagnosticListener>.OnNext(DiagnosticListener ouvinte)
+        {
+            if (ouvinte.Name == "HttpHandlerDiagnosticListener")
+            {
+                ouvinte.Subscribe(this);
+            }
+        }
+
+        void IObserver<KeyValuePair<string, object>>.OnNext(KeyValuePair<string, object> evento)
+        {
+            if (evento.Key == "System.Net.Http.HttpRequestOut.Start")
+            {
+                Interlocked.Increment(ref pedidos);
+            }
+            else if (evento.Key == "System.Net.Http.HttpRequestOut.Stop")
+            {
+                Interlocked.Decrement(ref pedidos);
+            }
+        }
+
+        void IObserver<DiagnosticListener>.OnCompleted() { }
+        void IObserver<DiagnosticListener>.OnError(Exception erro) { }
+        void IObserver<KeyValuePair<string, object>>.OnCompleted() { }
+        void IObserver<KeyValuePair<string, object>>.OnError(Exception erro) { }
 
         public override void Post(SendOrPostCallback d, object state) => fila.Add(() => d(state));
 
@@ -97,7 +127,7 @@ namespace Host
         }
 
         /// <summary>
-        /// Runs until nothing has happened for a moment (at most ten seconds).
+        /// Runs until nothing has happened for a moment and no HTTP request is unanswered (at most ten seconds).
         /// </summary>
         public void Assentar()
         {
@@ -105,7 +135,7 @@ namespace Host
             var ultimo = inicio;
             while (DateTime.UtcNow - ultimo < TimeSpan.FromMilliseconds(400) && DateTime.UtcNow - inicio < TimeSpan.FromSeconds(10))
             {
-                if (RodarUm(20))
+                if (RodarUm(20) || Volatile.Read(ref pedidos) > 0)
                 {
                     ultimo = DateTime.UtcNow;
                 }

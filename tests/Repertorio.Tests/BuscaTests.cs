@@ -98,9 +98,16 @@ namespace Repertorio.Tests
                     }
                     var busca = c.Request.Url.AbsolutePath == "/busca";
                     var corpo = Encoding.UTF8.GetBytes(busca ? "{\"response\":{\"docs\":[{\"art\":\"Ninguém\",\"txt\":\"Sumiu\",\"imu\":1,\"full_txt\":\"ninguem/sumiu\"}]}}" : "{}");
-                    c.Response.StatusCode = busca ? 200 : 404;
-                    c.Response.OutputStream.Write(corpo);
-                    c.Response.Close();
+                    try
+                    {
+                        c.Response.StatusCode = busca ? 200 : 404;
+                        c.Response.OutputStream.Write(corpo);
+                        c.Response.Close();
+                    }
+                    catch (HttpListenerException)
+                    {
+                        // the host has gone: this answer ends here
+                    }
                 }
             }) { IsBackground = true }.Start();
 
