@@ -225,11 +225,11 @@ namespace Host
             switch (view)
             {
                 case Label label:
-                    var texto = label.FormattedText != null ? string.Concat(label.FormattedText.Spans.Select(s => s.Text)) : label.Text ?? "";
+                    var paragrafos = Tela.TextoDe(label).Split('\n');
                     var letra = label.FontSize / 2;
                     var porLinha = Math.Max(1, (int)(largura / letra));
-                    var linhas = texto.Split('\n').Sum(l => Math.Max(1, (l.Length + porLinha - 1) / porLinha));
-                    var maior = texto.Split('\n').Max(l => l.Length);
+                    var linhas = paragrafos.Sum(l => Math.Max(1, (l.Length + porLinha - 1) / porLinha));
+                    var maior = paragrafos.Max(l => l.Length);
                     return new SizeRequest(new Size(Math.Min(largura, maior * letra), linhas * label.FontSize * 1.2));
                 case Button botao:
                     return new SizeRequest(new Size(Math.Min(largura, 24 + (botao.Text ?? "").Length * 8), 40));

@@ -197,7 +197,7 @@ namespace Host
             }
         }
 
-        static string TextoDe(Element elemento)
+        public static string TextoDe(Element elemento)
         {
             switch (elemento)
             {
