@@ -253,7 +253,7 @@ namespace Repertorio.BuscaMusica
                 stack.Opacity = 0;
                 await stack.FadeTo(1, 500);
 
-                LV1.ScrollTo((ViewCell) sender, ScrollToPosition.MakeVisible, true);
+                LV1.ScrollTo(((ViewCell) sender).BindingContext, ScrollToPosition.MakeVisible, true);
 
                 // The previously opened row is collapsed only when a different cell is tapped. The
                 // first tap hides the empty placeholder StackLayout, which does nothing.

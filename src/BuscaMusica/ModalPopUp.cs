@@ -169,7 +169,7 @@ namespace Repertorio.BuscaMusica
                     await CompartilharArquivo(texto.ToString(), valor);
                     break;
                 case 12:
-                    await CompartilharArquivo(texto.ToString(), Path.Combine(FileSystem.CacheDirectory, valor + ".pdf"));
+                    await CompartilharArquivo(texto.ToString(), Path.Combine(FileSystem.CacheDirectory, valor.Replace('/', '-') + ".pdf"));
                     break;
                 case 13:
                     await Share.RequestAsync(new ShareTextRequest { Text = JsonConvert.SerializeObject(musicaShare), Title = "Código da música" });
@@ -296,7 +296,7 @@ namespace Repertorio.BuscaMusica
             }
             else
             {
-                await CompartilharArquivo(s.ToString(), Path.Combine(FileSystem.CacheDirectory, share.Nome + (codigo == 15 ? ".txt" : ".pdf")));
+                await CompartilharArquivo(s.ToString(), Path.Combine(FileSystem.CacheDirectory, share.Nome.Replace('/', '-') + (codigo == 15 ? ".txt" : ".pdf")));
             }
         }
 

@@ -519,8 +519,10 @@ namespace Repertorio.BuscaMusica
                 {
 
                     // The token is checked before the loop, so a drag that ended without getting a
-                    // fresh source starts nothing.
-                    if (cancelToken.IsCancellationRequested)
+                    // fresh source starts nothing. The run keeps its own source, since a later drag
+                    // puts a fresh one in the field.
+                    var tokenAtual = cancelToken;
+                    if (tokenAtual.IsCancellationRequested)
                         return;
 
 
@@ -550,7 +552,7 @@ namespace Repertorio.BuscaMusica
                             await Task.Delay(100);
                             // Cancellation is checked after each step, so a stop takes effect
                             // within about one 100 ms tick.
-                            if (cancelToken.IsCancellationRequested)
+                            if (tokenAtual.IsCancellationRequested)
                                 break;
 
                         }
@@ -625,8 +627,8 @@ namespace Repertorio.BuscaMusica
             espera.IsRunning = true;
             espera.IsVisible = true;
             var cifraNova = new ClassesAPI.MusicasAPI.CifraClubClasses();
-            // The counter is moved before the request. The label and cifraColection.Tom follow it
-            // only when the service returns a sheet.
+            // The counter is moved before the request, and moved back when the service returns no
+            // sheet. The label and cifraColection.Tom follow it only when a sheet comes back.
             tomAtual++;
             // This needs the Url and CifraID of cifraColection. Pages loaded from a saved song
             // take both from the stored record.
@@ -658,6 +660,7 @@ namespace Repertorio.BuscaMusica
             }
             else
             {
+                tomAtual--;
                 DependencyService.Get<IToast>().Show("Não há mais tons superiores!");
             }
             espera.IsRunning = false;
@@ -671,7 +674,7 @@ namespace Repertorio.BuscaMusica
             espera.IsVisible = true;
             var cifraNova = new ClassesAPI.MusicasAPI.CifraClubClasses();
             // The counter is moved before the request, and it may go negative. An empty sheet is
-            // read as no lower key.
+            // read as no lower key, and the counter is moved back.
             tomAtual--;
             var cifra = await cifraNova.MudaTomCurl(cifraColection.Url, cifraColection.CifraID, tomAtual);
             if (!string.IsNullOrEmpty(cifra.Cifra))
@@ -700,6 +703,7 @@ namespace Repertorio.BuscaMusica
             }
             else
             {
+                tomAtual++;
                 DependencyService.Get<IToast>().Show("Não há mais tons inferiores!");
             }
             espera.IsRunning = false;
@@ -779,8 +783,9 @@ namespace Repertorio.BuscaMusica
 
 
                     // The line break stored at the end of the title is removed so that it does not
-                    // become part of the file name.
-                    var urlSaveTXT = Path.Combine(FileSystem.CacheDirectory, $"{musica.Musica.Replace(Environment.NewLine, "")}.txt");
+                    // become part of the file name, and a slash becomes a hyphen so that the file
+                    // stays in the cache folder.
+                    var urlSaveTXT = Path.Combine(FileSystem.CacheDirectory, $"{musica.Musica.Replace(Environment.NewLine, "").Replace('/', '-')}.txt");
                     StringBuilder text = ArrumarCifra();
                     if (!string.IsNullOrEmpty(text.ToString()))
                     {

@@ -159,6 +159,7 @@ namespace Repertorio.BuscaMusica
                 }
                 else { btnYoutube.IsVisible = false; musica.Youtube = string.Empty; }
             }            
+            else { btnYoutube.IsVisible = btnTraduzir.IsVisible = false; }
 
         }
 
@@ -237,6 +238,7 @@ namespace Repertorio.BuscaMusica
                 }
                 else { btnYoutube.IsVisible = false; musica.Youtube = string.Empty; }
             }
+            else { btnYoutube.IsVisible = btnTraduzir.IsVisible = false; }
 
         }
 
@@ -319,8 +321,10 @@ namespace Repertorio.BuscaMusica
                 {
 
                     // The token is checked again inside the loop after each step, because the
-                    // slider can be moved while a scroll is running.
-                    if (cancelToken.IsCancellationRequested)
+                    // slider can be moved while a scroll is running. The run keeps its own source,
+                    // since a later drag puts a fresh one in the field.
+                    var tokenAtual = cancelToken;
+                    if (tokenAtual.IsCancellationRequested)
                     {
                         return;
                     }
@@ -360,7 +364,7 @@ namespace Repertorio.BuscaMusica
 
                                 //Verificar por fim se o cancelToken está acionado, caso esteja,
                                 //sair da rolagem
-                                if (cancelToken.IsCancellationRequested)
+                                if (tokenAtual.IsCancellationRequested)
                                 {
                                     break;
                                 }
@@ -437,11 +441,12 @@ namespace Repertorio.BuscaMusica
 
         /// <summary>
         /// Builds the plain share text in the order title, artist, author, lyrics. It never
-        /// includes the translation.
+        /// includes the translation. A result with no lyrics has no song, and the text is empty.
         /// </summary>
         private StringBuilder ArrumarMusica()
         {
             StringBuilder s = new StringBuilder();
+            if (musica == null) return s;
 
             //Montar a música para gerar o arquivo TXT
             s.Append(musica.Musica + Environment.NewLine);
@@ -461,6 +466,7 @@ namespace Repertorio.BuscaMusica
         private async Task<StringBuilder> ArrumarMusica2()
         {
             StringBuilder s = new StringBuilder();
+            if (musica == null) return s;
 
             //Montar a música para gerar o arquivo TXT
             s.Append(musica.Musica + Environment.NewLine);
@@ -490,8 +496,7 @@ namespace Repertorio.BuscaMusica
         {
             StringBuilder s = ArrumarMusica();
 
-            // The text always has at least the four newlines, so it is never empty and the toast
-            // branch is not reached.
+            // The text is empty only when there is no song, a result with no lyrics.
             if (!string.IsNullOrEmpty(s.ToString()))
             {
                 ModalPopUp modal = new ModalPopUp("Preparando Música...", s,10);
@@ -527,8 +532,8 @@ namespace Repertorio.BuscaMusica
             if (status == PermissionStatus.Granted || status == PermissionStatus.Granted)
             {
                 // The file goes to the app cache. Newlines are removed from the title so that the
-                // name stays on one line.
-                string fileName = System.IO.Path.Combine(FileSystem.CacheDirectory, $"{musica.Musica.Replace(Environment.NewLine, "")}.txt");
+                // name stays on one line, and a slash becomes a hyphen so that it stays in the cache.
+                string fileName = System.IO.Path.Combine(FileSystem.CacheDirectory, $"{musica?.Musica?.Replace(Environment.NewLine, "").Replace('/', '-')}.txt");
 
                 StringBuilder s = await ArrumarMusica2();
 
@@ -570,7 +575,7 @@ namespace Repertorio.BuscaMusica
                     // The title is made into a single-line name with underscores. For example,
                     // "Minha  Musica" becomes "Minha_Musica", because runs of spaces collapse to
                     // one underscore.
-                    string musicaPDF = musica.Musica.Replace(Environment.NewLine, "");
+                    string musicaPDF = musica.Musica?.Replace(Environment.NewLine, "") ?? "";
                     var split = musicaPDF.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
                     musicaPDF = string.Join("_", split);
 
@@ -601,9 +606,9 @@ namespace Repertorio.BuscaMusica
             if (musica != null)
             {
                 TBMusicasShare tbmusicacifraclubshare = new TBMusicasShare();
-                tbmusicacifraclubshare.Artista = musica.Artista.Replace(Environment.NewLine, "");
-                tbmusicacifraclubshare.Autor = musica.Autor.Replace(Environment.NewLine, "");
-                tbmusicacifraclubshare.Musica = musica.Musica.Replace(Environment.NewLine, "");
+                tbmusicacifraclubshare.Artista = musica.Artista?.Replace(Environment.NewLine, "");
+                tbmusicacifraclubshare.Autor = musica.Autor?.Replace(Environment.NewLine, "");
+                tbmusicacifraclubshare.Musica = musica.Musica?.Replace(Environment.NewLine, "");
                 tbmusicacifraclubshare.MusicaFull = musica.MusicaFull;
                 tbmusicacifraclubshare.Ordem = 0;
 

@@ -300,13 +300,13 @@ namespace Repertorio.ClassesBanco
         }
 
         /// <summary>
-        /// Returns the number of entries in the setlist, not the largest Ordem.
+        /// Returns the largest Ordem in the setlist, or 0 when it is empty.
         /// </summary>
         public int OrdemUltimaMusica(TBRepertorio repertorio)
         {
-            var quantidade = _conexao.Table<TBMusicaRep>().Where(a => a.IdRepertorio == repertorio.ID).Count();
+            var ultima = _conexao.Table<TBMusicaRep>().Where(a => a.IdRepertorio == repertorio.ID).OrderByDescending(a => a.Ordem).FirstOrDefault();
 
-            return quantidade;
+            return ultima == null ? 0 : ultima.Ordem;
         }
 
         public void InsertMusicaRepertorio(TBMusicas musica, TBRepertorio repertorio)
@@ -315,7 +315,7 @@ namespace Repertorio.ClassesBanco
             TBMusicaRep musicaRep = new TBMusicaRep();
             musicaRep.IdMusica = musica.ID;
             musicaRep.IdRepertorio = repertorio.ID;
-            // The new song goes after the current entries. Three entries give Ordem 4; an empty
+            // The new song goes after the last entry. A largest Ordem of 3 gives 4; an empty
             // setlist gives 1.
             musicaRep.Ordem = OrdemUltimaMusica(repertorio) + 1;
 

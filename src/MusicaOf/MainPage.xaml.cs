@@ -100,7 +100,7 @@ namespace Repertorio.MusicaOf
                // The scroll waits until the fade ends, so the cell is moved to the top once its
                // buttons are fully visible.
                await stack.FadeTo(1,500);
-                LV1.ScrollTo((ViewCell)sender, ScrollToPosition.Start, true);
+                LV1.ScrollTo(((ViewCell)sender).BindingContext, ScrollToPosition.Start, true);
                 // previousStack starts as a detached StackLayout, so the first tap only swaps the
                 // reference; after that, opening a second card hides the one opened before,
                 // keeping at most one button row visible.

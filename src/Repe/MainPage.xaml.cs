@@ -77,7 +77,7 @@ namespace Repertorio.Repe
                 stack.IsVisible = true;
                 stack.Opacity = 0;
                 await stack.FadeTo(1, 500);
-                LV1.ScrollTo((ViewCell)sender, ScrollToPosition.Start, true);
+                LV1.ScrollTo(((ViewCell)sender).BindingContext, ScrollToPosition.Start, true);
                 // Only one row keeps its buttons open: opening a new row hides the one opened
                 // before. The first time, previousStack is a detached placeholder, so hiding it
                 // has no visible effect.

@@ -148,7 +148,7 @@ namespace Repertorio.Repe
                 // Await the fade before scrolling, so the cell is scrolled into view only after
                 // the button row has reached full opacity.
                 await stack.FadeTo(1, 500);
-                LV1.ScrollTo((ViewCell)sender, ScrollToPosition.MakeVisible, true);
+                LV1.ScrollTo(((ViewCell)sender).BindingContext, ScrollToPosition.MakeVisible, true);
 
                 // Only one button row stays open at a time: the last opened row is hidden when a
                 // different cell is expanded. The initial previousStack is a detached StackLayout,
@@ -169,9 +169,9 @@ namespace Repertorio.Repe
             // Wait for the search box to fade out before the floating button becomes visible, so
             // the two are never shown together.
             await SearchBox.FadeTo(0, 500);
+            btnQueryAll.IsVisible = true;
             await btnQueryAll.FadeTo(1, 200);
 
-            btnQueryAll.IsVisible = true;
             SearchBox.IsVisible = false;
         }
         private void TxtTrecho_TextChanged(object sender, TextChangedEventArgs e)

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -68,13 +69,18 @@ namespace Repertorio.Tests
             Assert.Contains("-1/2 semitons\nC#         G#\nAtravessei", tela.Depois("tap btnTomDown", 2));
             Assert.Contains("==== (MusicaDicionario)\nC#: x46664\nG#: 466544\nA#m: x13321\nF#: 244322\nG#7: 464544", tela.Depois("tap btnDicionario"));
 
+            var quatroAbaixo = new[] { "tap lblCifra" }.Concat(Enumerable.Repeat("tap btnTomDown", 4));
+            var limite = new Telefone().Usar(buscarPonte, "tab 1", quatroAbaixo, "wait 5", quatroAbaixo, "wait 5", quatroAbaixo, "tap btnTomUp");
+            Assert.Contains("[toast] Não há mais tons inferiores!", limite.Depois("tap btnTomDown", 12));
+            Assert.Contains("-10/2 semitons\n", limite.Depois("tap btnTomUp"));
+
             var semCifra = new Telefone().Usar("tap btnQueryAll", "type txtTrecho o café esfria", "tap btnBuscaTexto", "row 0", "tap btnVer 0", "tab 1").Depois("tab 1");
             Assert.Contains("Café com Chuva\nOs Lampiões\nRui Tavares\nCifra não encontrada!", semCifra);
             Assert.DoesNotContain("btnDicionario", semCifra);
         }
 
         [Fact]
-        public void MusicaQueNaoCarregaEUmToast()
+        public void MusicaQueNaoCarregaOuNaoTemLetraEUmToast()
         {
             var porta = new TcpListener(IPAddress.Loopback, 0);
             porta.Start();
@@ -97,10 +103,12 @@ namespace Repertorio.Tests
                         return;
                     }
                     var busca = c.Request.Url.AbsolutePath == "/busca";
-                    var corpo = Encoding.UTF8.GetBytes(busca ? "{\"response\":{\"docs\":[{\"art\":\"Ninguém\",\"txt\":\"Sumiu\",\"imu\":1,\"full_txt\":\"ninguem/sumiu\"}]}}" : "{}");
+                    var instrumental = c.Request.Url.Query.Contains("instrumental");
+                    var corpo = Encoding.UTF8.GetBytes(busca ? "{\"response\":{\"docs\":[{\"art\":\"Ninguém\",\"txt\":\"Sumiu\",\"imu\":1,\"full_txt\":\"ninguem/sumiu\"},{\"art\":\"Ninguém\",\"txt\":\"Instrumental\",\"imu\":1,\"full_txt\":\"ninguem/instrumental\"}]}}"
+                        : instrumental ? "{\"musicas\":[{\"nome\":\"Instrumental\",\"artista\":\"Ninguém\",\"letra\":\"\"}]}" : "{}");
                     try
                     {
-                        c.Response.StatusCode = busca ? 200 : 404;
+                        c.Response.StatusCode = busca || instrumental ? 200 : 404;
                         c.Response.OutputStream.Write(corpo);
                         c.Response.Close();
                     }
@@ -113,11 +121,18 @@ namespace Repertorio.Tests
 
             var telefone = new Telefone();
             telefone.Servicos = endereco;
-            var depois = telefone.Usar("tap btnQueryAll", "type txtTrecho sumiu", "tap btnBuscaTexto", "row 0", "tap btnVer 0").Depois("tap btnVer 0");
+            var tela = telefone.Usar("tap btnQueryAll", "type txtTrecho sumiu", "tap btnBuscaTexto", "row 0", "tap btnVer 0",
+                "row 1", "tap btnVer 1", "tap 1) Texto", "tap 4) TXT");
 
+            var depois = tela.Depois("tap btnVer 0");
             Assert.Contains("[toast] ", depois);
             Assert.Contains("==== Buscar Músicas", depois);
             Assert.DoesNotContain("popup:", depois);
+            var semLetra = tela.Depois("tap btnVer 1");
+            Assert.Contains("==== Letra", semLetra);
+            Assert.DoesNotContain("[btn", semLetra);
+            Assert.Contains("[toast] Não há música para compartilhar!", tela.Depois("tap 1) Texto"));
+            Assert.Contains("[toast] Não há música para compartilhar!", tela.Depois("tap 4) TXT"));
         }
     }
 }

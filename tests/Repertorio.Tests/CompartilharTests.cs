@@ -41,6 +41,12 @@ namespace Repertorio.Tests
             Assert.Contains("[compartilhar texto] " + Passos.Mare, cifra.Depois("tap 2) L&C"));
             Assert.Contains("Tom Original\n\nC            G\nO barco dorme", File.ReadAllText(Arquivo(cifra.Depois("tap 4) TXT"))));
             Assert.Contains("E A D G B E Tom Original C G O barco dorme junto ao cais Am F a lua", TextoDoPdf(Arquivo(cifra.Depois("tap 3) PDF"))));
+
+            var barra = telefone.Usar("tap btnQueryAll", "type txtTrecho trago o teu sorriso", "tap btnBuscaTexto", "row 0", "tap btnVer 0", "tap 4) TXT", "tap 3) PDF", "tab 1", "tap 4) TXT");
+            var idaVolta = Path.Combine(telefone.Dados, "cache", "Ida-Volta");
+            Assert.Equal(idaVolta + ".txt", Arquivo(barra.Depois("tap 4) TXT")));
+            Assert.Equal(idaVolta + ".pdf", Arquivo(barra.Depois("tap 3) PDF")));
+            Assert.Equal(idaVolta + ".txt", Arquivo(barra.Depois("tap 4) TXT", 2)));
         }
 
         [Fact]
@@ -73,6 +79,10 @@ namespace Repertorio.Tests
             Assert.Matches(@"\[compartilhar texto\] " + lista, tela.Depois("tap btnTexto"));
             Assert.Matches(@"\[compartilhar texto\] \{""Nome"":""Show de Sábado"",""DataCriacao"":""[^""]+"",""MusicasList"":\[\{""Artista"":""Lia Serrano"",""Autor"":"""",""Musica"":""Ponte de Madeira"",""MusicaFull"":""lia-serrano/ponte-de-madeira"",""Ordem"":1\},\{""Artista"":""Estrela do Cais""",
                 tela.Depois("tap btnLC"));
+
+            var telefone = new Telefone();
+            var comBarra = telefone.Usar(Passos.CriarRepertorio("Show 12/05"), "menu 3", "row 0", "tap ShareRep 0", "tap btnTXT").Depois("tap btnTXT");
+            Assert.Equal(Path.Combine(telefone.Dados, "cache", "Show 12-05.txt"), Arquivo(comBarra));
         }
 
         [Fact]
