@@ -212,7 +212,7 @@ namespace Repertorio.BuscaMusica
         {
             var btn = (Button) sender;
             btn.IsEnabled = false;
-            var ret = (Repertorio.ClassesAPI.MusicasAPI.LetrasBR.Doc) ((Button) sender).CommandParameter;
+            var ret = (Repertorio.ClassesAPI.MusicasAPI.LetrasBR.Doc) btn.CommandParameter;
 
             if (ret != null)
             {
@@ -322,7 +322,7 @@ namespace Repertorio.BuscaMusica
         {
             var btn = (Button) sender;
             btn.IsEnabled = false;
-            var ret = (Repertorio.ClassesAPI.MusicasAPI.LetrasBR.Doc) ((Button) sender).CommandParameter;
+            var ret = (Repertorio.ClassesAPI.MusicasAPI.LetrasBR.Doc) btn.CommandParameter;
 
             if (ret != null)
             {

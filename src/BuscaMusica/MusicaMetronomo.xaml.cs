@@ -45,7 +45,7 @@ namespace Repertorio.BuscaMusica {
             // The flag is cleared when the player reports that a clip has finished.
             _audioPlayer.OnFinishedPlaying = () => { _audioPlaying = false; };
 
-            _timer = new System.Threading.Timer(new System.Threading.TimerCallback(TimerCallback));
+            _timer = new System.Threading.Timer(TimerCallback);
         }
 
         public MusicaMetronomo(bool tabMain)
@@ -71,7 +71,7 @@ namespace Repertorio.BuscaMusica {
             _audioPlayer = DependencyService.Get<IAudioPlayerService>();
             _audioPlayer.OnFinishedPlaying = () => { _audioPlaying = false; };
 
-            _timer = new System.Threading.Timer(new System.Threading.TimerCallback(TimerCallback));
+            _timer = new System.Threading.Timer(TimerCallback);
 
             this.tabMain = tabMain;
         }

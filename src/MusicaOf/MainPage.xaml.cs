@@ -247,7 +247,7 @@ namespace Repertorio.MusicaOf
             // The button stays disabled while the page is pushed, so a double tap cannot open two
             // pages; it is enabled again on every path.
             button.IsEnabled = false;
-            TBMusicas musica = (TBMusicas)(((Button)sender).CommandParameter);
+            TBMusicas musica = (TBMusicas)button.CommandParameter;
             if (musica != null)
             {
                 try
@@ -267,7 +267,7 @@ namespace Repertorio.MusicaOf
         {
             var button = (Button)sender;
             button.IsEnabled = false;
-            TBMusicas musica =  (TBMusicas)(((Button)sender).CommandParameter);
+            TBMusicas musica =  (TBMusicas)button.CommandParameter;
             if (musica != null)
             {
                 try

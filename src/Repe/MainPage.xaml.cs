@@ -185,7 +185,7 @@ namespace Repertorio.Repe
             // The popup reports back on the "Hi" message with a bool saying whether the insert
             // happened. The handler unsubscribes first so it runs once per creation, then reloads
             // the list and closes every popup.
-            MessagingCenter.Subscribe<ModalPopUp, Boolean>(this, "Hi", new Action<ModalPopUp, Boolean>(async (sender2, inseriu) =>
+            MessagingCenter.Subscribe<ModalPopUp, Boolean>(this, "Hi", async (sender2, inseriu) =>
             {
                 MessagingCenter.Unsubscribe<ModalPopUp, Boolean>(this, "Hi");
                 if (inseriu)
@@ -195,7 +195,7 @@ namespace Repertorio.Repe
                 PegarRepertorio();
                 await PopupNavigation.Instance.PopAllAsync(true);
 
-            }));
+            });
             var music = new TBRepertorio();
             music.DataCriacao = DateTime.Now;
             music.Nome = txtRepNovo.Text;

@@ -263,7 +263,7 @@ namespace Repertorio.Repe
 
             // CommandParameter is bound to the row item, so this is the song the button belongs
             // to.
-            TBMusicasRepOrdem s = (TBMusicasRepOrdem)((Button)sender).CommandParameter;
+            TBMusicasRepOrdem s = (TBMusicasRepOrdem)btn.CommandParameter;
             if (s != null)
             {
                 // Acessar lista
