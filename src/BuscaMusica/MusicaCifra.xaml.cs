@@ -599,14 +599,12 @@ namespace Repertorio.BuscaMusica
         /// </summary>
         private void BtnFontUp_Clicked(object sender, EventArgs e)
         {
-            var size = lblCifra.FontSize;
-            lblCifra.FontSize = size + 1;
+            lblCifra.FontSize += 1;
         }
 
         private void BtnFontDown_Clicked(object sender, EventArgs e)
         {
-            var size = lblCifra.FontSize;
-            lblCifra.FontSize = size - 1;
+            lblCifra.FontSize -= 1;
         }
         /// <summary>
         /// The button is disabled while the dictionary opens, so that repeated taps cannot push

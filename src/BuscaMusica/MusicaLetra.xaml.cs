@@ -152,10 +152,9 @@ namespace Repertorio.BuscaMusica
                 {
                     youtubeMusic = musica.Youtube = letraMusica.musicas.FirstOrDefault().videoYT;
 
-                    string str = "https://www.youtube.com/watch?v={0}";
                     // The stored video value is used as the watch id. The full link is kept in
                     // CommandParameter, which BtnYoutube_Clicked opens.
-                    btnYoutube.CommandParameter = string.Format(str, youtubeMusic);
+                    btnYoutube.CommandParameter = string.Format("https://www.youtube.com/watch?v={0}", youtubeMusic);
                 }
                 else { btnYoutube.IsVisible = false; musica.Youtube = string.Empty; }
             }            
@@ -173,8 +172,7 @@ namespace Repertorio.BuscaMusica
 
             if (!string.IsNullOrEmpty(musica.Youtube))
             {
-                string str = "https://www.youtube.com/watch?v={0}";
-                this.btnYoutube.CommandParameter = string.Format(str, musica.Youtube);
+                this.btnYoutube.CommandParameter = string.Format("https://www.youtube.com/watch?v={0}", musica.Youtube);
             }
             else
                 this.btnYoutube.IsVisible = false;
@@ -233,8 +231,7 @@ namespace Repertorio.BuscaMusica
                 {
                     youtubeMusic = musica.Youtube = letraMusica.musicas.FirstOrDefault().videoYT;
 
-                    string str = "https://www.youtube.com/watch?v={0}";
-                    btnYoutube.CommandParameter = string.Format(str, youtubeMusic);
+                    btnYoutube.CommandParameter = string.Format("https://www.youtube.com/watch?v={0}", youtubeMusic);
                 }
                 else { btnYoutube.IsVisible = false; musica.Youtube = string.Empty; }
             }
@@ -252,8 +249,7 @@ namespace Repertorio.BuscaMusica
 
             if (!string.IsNullOrEmpty(musica.Youtube))
             {
-                string str = "https://www.youtube.com/watch?v={0}";
-                this.btnYoutube.CommandParameter = string.Format(str, musica.Youtube);
+                this.btnYoutube.CommandParameter = string.Format("https://www.youtube.com/watch?v={0}", musica.Youtube);
             }
             else
                 this.btnYoutube.IsVisible = false;
@@ -416,16 +412,12 @@ namespace Repertorio.BuscaMusica
         /// </summary>
         private void BtnFontUp_Clicked(object sender, EventArgs e)
         {
-            double font = lblLetra.FontSize;
-
-            lblLetra.FontSize = font + 1;
+            lblLetra.FontSize += 1;
         }
 
         private void BtnFontDown_Clicked(object sender, EventArgs e)
         {
-            double font = lblLetra.FontSize;
-
-            lblLetra.FontSize = font - 1;
+            lblLetra.FontSize -= 1;
         }
 
         private async void BtnYoutube_Clicked(object sender, EventArgs e)

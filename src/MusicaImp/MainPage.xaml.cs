@@ -96,8 +96,7 @@ namespace Repertorio.MusicaImp
             // With no text on the clipboard the editor keeps its current content and only shakes.
             if (Clipboard.HasText)
             {
-                var eita = await Clipboard.GetTextAsync();
-                editorHash.Text = eita;
+                editorHash.Text = await Clipboard.GetTextAsync();
             }
             else
             {

@@ -205,7 +205,6 @@ namespace Repertorio.MusicaOf
             {
                 var button = (Button)sender;
                 TBMusicas musica = (TBMusicas)button.CommandParameter;
-                var banco = new AcessoBanco();
 
 
                 var ModalPopUpPage = new ModalPopUp("Apagando Música...",musica,3);

@@ -270,7 +270,6 @@ namespace Repertorio.Repe
             if (answer)
             {
                 var repSelected = (sender as Button).CommandParameter as TBRepertorio;
-                var AcessoBanco = new AcessoBanco();
                 // Code 6 selects the delete operation in ModalPopUp.
                 ModalPopUp myModalPopUp = new ModalPopUp("Apagando o Repertório!", repSelected, 6);
                 await PopupNavigation.Instance.PushAsync(myModalPopUp, true);

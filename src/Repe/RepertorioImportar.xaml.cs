@@ -91,8 +91,7 @@ namespace Repertorio.Repe
             if (Clipboard.HasText == true)
             {
                 // Clipboard text replaces anything already in the editor.
-                string resp = await Clipboard.GetTextAsync();
-                editorHash.Text = resp;
+                editorHash.Text = await Clipboard.GetTextAsync();
             }
             else
             {
