@@ -8,8 +8,8 @@ namespace Repertorio
         /// Set this to allow or block reordering by drag. TwoWay lets a change made by the list
         /// flow back to a bound source.
         /// </summary>
-        public bool Isdragable { get => (bool)GetValue(IsDragable); set => SetValue(IsDragable, value); }
-        public static readonly BindableProperty IsDragable =
+        public bool Isdragable { get => (bool)GetValue(IsdragableProperty); set => SetValue(IsdragableProperty, value); }
+        public static readonly BindableProperty IsdragableProperty =
             BindableProperty.Create(
               nameof(Isdragable),
               typeof(bool),

@@ -181,7 +181,7 @@ namespace Repertorio.BuscaMusica
             var name = letraMusica.musicas.FirstOrDefault().url_cifra;
             if(string.IsNullOrEmpty(name))
             {
-                if(int.TryParse(letraMusica.musicas.FirstOrDefault().url, out int star))
+                if(int.TryParse(letraMusica.musicas.FirstOrDefault().url, out _))
                 {
                     char[] delim = { ' ' };
                     // Joins the words of the name with hyphens, dropping repeated spaces. For
@@ -279,7 +279,7 @@ namespace Repertorio.BuscaMusica
             var name = letraMusica.musicas.FirstOrDefault().url_cifra;
             if (string.IsNullOrEmpty(name))
             {
-                if (int.TryParse(letraMusica.musicas.FirstOrDefault().url, out int star))
+                if (int.TryParse(letraMusica.musicas.FirstOrDefault().url, out _))
                 {
                     char[] delim = { ' ' };
                     name = string.Join("-", letraMusica.musicas.FirstOrDefault().nome.Split(delim, StringSplitOptions.RemoveEmptyEntries));

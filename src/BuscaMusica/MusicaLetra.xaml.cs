@@ -597,14 +597,14 @@ namespace Repertorio.BuscaMusica
         {
             if (musica != null)
             {
-                TBMusicasShare tbmusicacifraclubshare = new TBMusicasShare();
-                tbmusicacifraclubshare.Artista = musica.Artista?.Replace(Environment.NewLine, "");
-                tbmusicacifraclubshare.Autor = musica.Autor?.Replace(Environment.NewLine, "");
-                tbmusicacifraclubshare.Musica = musica.Musica?.Replace(Environment.NewLine, "");
-                tbmusicacifraclubshare.MusicaFull = musica.MusicaFull;
-                tbmusicacifraclubshare.Ordem = 0;
+                TBMusicasShare shareMusica = new TBMusicasShare();
+                shareMusica.Artista = musica.Artista?.Replace(Environment.NewLine, "");
+                shareMusica.Autor = musica.Autor?.Replace(Environment.NewLine, "");
+                shareMusica.Musica = musica.Musica?.Replace(Environment.NewLine, "");
+                shareMusica.MusicaFull = musica.MusicaFull;
+                shareMusica.Ordem = 0;
 
-                ModalPopUp modal = new ModalPopUp("Preparando Música...", tbmusicacifraclubshare,13);
+                ModalPopUp modal = new ModalPopUp("Preparando Música...", shareMusica,13);
                 await PopupNavigation.Instance.PushAsync(modal);
             }
             else

@@ -162,10 +162,10 @@ namespace Repertorio.BuscaMusica {
                
                 
             }
-            catch (Exception e3)
+            catch (Exception ex)
             {
                 
-                Console.WriteLine(e3.Message);
+                Console.WriteLine(ex.Message);
                 
             }
 
@@ -202,10 +202,10 @@ namespace Repertorio.BuscaMusica {
                     MudarLabel(noCompassTimer, false);
                 }
             }
-            catch (Exception ex1)
+            catch (Exception ex)
             {
                 
-                Console.WriteLine(ex1.Message);
+                Console.WriteLine(ex.Message);
             }
 
 

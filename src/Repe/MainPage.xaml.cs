@@ -103,9 +103,9 @@ namespace Repertorio.Repe
 
             if (list.Count> 0)
             {
-                foreach (var music in list)
+                foreach (var repertorio in list)
                 {
-                    listaRepertorios.Add(music);
+                    listaRepertorios.Add(repertorio);
 
                 }
             }
@@ -196,12 +196,12 @@ namespace Repertorio.Repe
                 await PopupNavigation.Instance.PopAllAsync(true);
 
             });
-            var music = new TBRepertorio();
-            music.DataCriacao = DateTime.Now;
-            music.Nome = txtRepNovo.Text;
+            var repertorio = new TBRepertorio();
+            repertorio.DataCriacao = DateTime.Now;
+            repertorio.Nome = txtRepNovo.Text;
             // The trailing number tells ModalPopUp which operation to run; 2 is used here for
             // creation.
-            ModalPopUp myModalPopUp = new ModalPopUp("Criando o repertório...",music,2);
+            ModalPopUp myModalPopUp = new ModalPopUp("Criando o repertório...",repertorio,2);
             await PopupNavigation.Instance.PushAsync(myModalPopUp, true);             
         }
         private void BtnNovoRepertorio_Clicked(object sender, EventArgs e)

@@ -122,9 +122,9 @@ namespace Repertorio.Repe
                 txtRepNovo.PlaceholderColor = Color.Red;
                 return;
             }
-            // Subscribed only for this one creation; hb unsubscribes on the first "Hi" message, so
-            // later messages from other popups don't reload this page.
-            MessagingCenter.Subscribe<ModalPopUp, bool>(this, "Hi", hb);
+            // Subscribed only for this one creation; CriacaoConcluida unsubscribes on the first "Hi"
+            // message, so later messages from other popups don't reload this page.
+            MessagingCenter.Subscribe<ModalPopUp, bool>(this, "Hi", CriacaoConcluida);
          
             TBRepertorio t = new TBRepertorio
             {
@@ -134,7 +134,7 @@ namespace Repertorio.Repe
             ModalPopUp modalPopUp = new ModalPopUp("Criando o repertório...", t, 2);
             await PopupNavigation.Instance.PushAsync(modalPopUp);
         }
-        async void hb(ModalPopUp sender2, bool inseriu)
+        async void CriacaoConcluida(ModalPopUp sender2, bool inseriu)
         {
             // Unsubscribe first so each creation is handled once, even though reloading and
             // closing the popups follow.
