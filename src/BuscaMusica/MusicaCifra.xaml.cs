@@ -127,7 +127,7 @@ namespace Repertorio.BuscaMusica
             }
             achouCifra = true;
             cifraColection = new CifraFinalMostrar();
-            lblCifra.Text = musica.Cifra = cifraColection.Cifra = musica.Cifra;
+            lblCifra.Text = cifraColection.Cifra = musica.Cifra;
 
             cifraColection.CifraID = musica.CifraId;
             // Convert.ToInt32 gives 0 for a null string and throws for text that is not a number.
@@ -199,7 +199,7 @@ namespace Repertorio.BuscaMusica
             if (!cifraColection.Error)
             {
 
-                lblCifra.Text = musica.Cifra = cifraColection.Cifra; ;
+                lblCifra.Text = musica.Cifra = cifraColection.Cifra;
                 achouCifra = true;
                 // Without an artist, the sheet stays on screen, but achouCifra is false, which
                 // blocks sharing and the tap menu.
@@ -295,7 +295,7 @@ namespace Repertorio.BuscaMusica
             if (!cifraColection.Error)
             {
 
-                lblCifra.Text = musica.Cifra = cifraColection.Cifra; ;
+                lblCifra.Text = musica.Cifra = cifraColection.Cifra;
                 achouCifra = true;
                 if (!string.IsNullOrEmpty(letraMusica.musicas.FirstOrDefault().artista))
                 {
@@ -379,7 +379,7 @@ namespace Repertorio.BuscaMusica
             }
             achouCifra = true;
             cifraColection = new CifraFinalMostrar();
-            lblCifra.Text = musica.Cifra = cifraColection.Cifra = musica.Cifra;
+            lblCifra.Text = cifraColection.Cifra = musica.Cifra;
 
             cifraColection.CifraID = musica.CifraId;
             cifraColection.Tom = Convert.ToInt32(musica.CifraTom);
@@ -424,7 +424,7 @@ namespace Repertorio.BuscaMusica
             if (!cifraColection.Error)
             {
 
-                lblCifra.Text = musica.Cifra = cifraColection.Cifra; ;
+                lblCifra.Text = musica.Cifra = cifraColection.Cifra;
                 achouCifra = true;
                 if (!string.IsNullOrEmpty(musica.Artista))
                 {

@@ -519,9 +519,8 @@ namespace Repertorio.BuscaMusica
                 status = results[Permission.Storage];
             }
 
-            // Both sides of this condition test Granted, so every other status skips the export.
-            // An Unknown status shows no alert.
-            if (status == PermissionStatus.Granted || status == PermissionStatus.Granted)
+            // Every other status skips the export. An Unknown status shows no alert.
+            if (status == PermissionStatus.Granted)
             {
                 // The file goes to the app cache. Newlines are removed from the title so that the
                 // name stays on one line, and a slash becomes a hyphen so that it stays in the cache.
@@ -558,7 +557,7 @@ namespace Repertorio.BuscaMusica
                 status = results[Permission.Storage];
             }
 
-            if (status == PermissionStatus.Granted || status == PermissionStatus.Granted)
+            if (status == PermissionStatus.Granted)
             {
                 StringBuilder s = await ArrumarMusica2();
 

@@ -129,9 +129,9 @@ namespace Repertorio.BuscaMusica {
 
         public void Stop()
         {
-            // Passing -1 for both due time and period disables the timer without disposing it, so
-            // Start can re-arm the same instance.
-            _timer.Change(-1, -1);
+            // Passing Infinite for both due time and period disables the timer without disposing it,
+            // so Start can re-arm the same instance.
+            _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
             lblCompasso.Text = "0";
             noCompassTimer = 0;

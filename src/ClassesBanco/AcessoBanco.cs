@@ -48,7 +48,7 @@ namespace Repertorio.ClassesBanco
                 if (tabelas.Contains("TBMusicas") == false)
                 {
                     _conexao.CreateTable<TBMusicas>();
-                };
+                }
 
                 if (tabelas.Contains("TBMusicaRep                                                                                                                                                                                                                       ") == false)
                 {
