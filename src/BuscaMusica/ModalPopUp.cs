@@ -148,12 +148,7 @@ namespace Repertorio.BuscaMusica
                     break;
                 case 7:
                     banco.DeletMusicarepertorio(musicaRepertorio);
-                    int ordem = 1;
-                    foreach (var m in listaMusicasRepertorio.Where(m => m.IdMusicaRep != musicaRepertorio.IdMusicaRep))
-                    {
-                        m.Ordem = ordem++;
-                        banco.UpdateMusicaRep(m);
-                    }
+                    banco.UpdateOrdemMusicasRepertorio(listaMusicasRepertorio.Where(m => m.IdMusicaRep != musicaRepertorio.IdMusicaRep));
                     break;
                 case 8:
                     var salva = banco.GetMusicabyID(musicaRepertorio.IdMusica);

@@ -266,6 +266,19 @@ namespace Repertorio.ClassesBanco
         }
 
         /// <summary>
+        /// Numbers the setlist's songs 1..n in the order given and saves each new Ordem.
+        /// </summary>
+        public void UpdateOrdemMusicasRepertorio(IEnumerable<TBMusicasRepOrdem> musicas)
+        {
+            int ordem = 1;
+            foreach (var m in musicas)
+            {
+                m.Ordem = ordem++;
+                UpdateMusicaRep(m);
+            }
+        }
+
+        /// <summary>
         /// Returns the setlist's songs in play order, with the link row ID that updates and deletes
         /// need.
         /// </summary>

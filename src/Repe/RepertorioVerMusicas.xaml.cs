@@ -70,13 +70,7 @@ namespace Repertorio.Repe
                 return;
             }
 
-            AcessoBanco acesso = new AcessoBanco();
-            int ordem = 1;
-            foreach (var m in (ObservableCollection<TBMusicasRepOrdem>)sender)
-            {
-                m.Ordem = ordem++;
-                acesso.UpdateMusicaRep(m);
-            }
+            new AcessoBanco().UpdateOrdemMusicasRepertorio((ObservableCollection<TBMusicasRepOrdem>)sender);
             PegarMusicas();
         }
 
